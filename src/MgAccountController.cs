@@ -9,7 +9,6 @@ using Mirero.Saas.Authentication.JwtBearer;
 using Mirero.Saas.Authorization;
 using Mirero.Saas.Authorization.Users;
 using Mirero.Saas.Authorization.Users.Dto;
-using Mirero.Saas.Configuration;
 using Mirero.Saas.Models.TokenAuth;
 using Mirero.Saas.MultiTenancy;
 using Mirero.Saas.SameIdentitys;

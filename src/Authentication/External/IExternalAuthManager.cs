@@ -1,0 +1,6 @@
+namespace Mirero.Saas.Authentication.External
+{
+    public interface IExternalAuthManager
+    {
+    }
+}

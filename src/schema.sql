@@ -1,0 +1,6 @@
+CREATE TABLE IF NOT EXISTS Tenants (Id INTEGER PRIMARY KEY, TenancyName TEXT UNIQUE, Name TEXT, IsActive INTEGER);
+CREATE TABLE IF NOT EXISTS Users (Id INTEGER PRIMARY KEY, TenantId INTEGER, UserName TEXT, UserChName TEXT, EmailAddress TEXT, PhoneNumber TEXT, Password TEXT, IsActive INTEGER);
+CREATE TABLE IF NOT EXISTS UserLogins (Id INTEGER PRIMARY KEY, TenantId INTEGER, UserId INTEGER, LoginProvider TEXT, ProviderKey TEXT);
+CREATE TABLE IF NOT EXISTS WeixinTicketDatas (Id INTEGER PRIMARY KEY, Ticket TEXT, TicketValue TEXT, State TEXT);
+INSERT OR IGNORE INTO Tenants VALUES (1, 'Default', '默认租户', 1);
+INSERT OR IGNORE INTO Users VALUES (1, 1, 'admin', '管理员', 'admin@mail.example', NULL, 'AQAAAAIAAYagAAAAEO4Jv2k6dGcv4K0/4CEaUgIF2dy22dV/jt95W5OiUJimj+i8eZJk/DYx1slSiUvD+A==', 1);

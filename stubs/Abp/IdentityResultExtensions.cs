@@ -1,0 +1,19 @@
+// Stand-in for Abp.ZeroCore (not served): turns a failed IdentityResult into a user friendly error.
+using System.Linq;
+using Abp.Localization;
+using Abp.UI;
+using Microsoft.AspNetCore.Identity;
+
+namespace Abp.IdentityFramework
+{
+    public static class IdentityResultExtensions
+    {
+        public static void CheckErrors(this IdentityResult identityResult, ILocalizationManager localizationManager)
+        {
+            if (!identityResult.Succeeded)
+            {
+                throw new UserFriendlyException(string.Join(", ", identityResult.Errors.Select(e => e.Description)));
+            }
+        }
+    }
+}
