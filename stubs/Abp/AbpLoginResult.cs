@@ -1,4 +1,4 @@
-// Stand-in for Abp.ZeroCore (not served): the outcome of a login attempt.
+// Stand-in for Abp.ZeroCore: the outcome of a login attempt.
 using System.Security.Claims;
 
 namespace Abp.Authorization.Users

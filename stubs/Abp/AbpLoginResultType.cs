@@ -1,4 +1,4 @@
-// Stand-in for Abp.ZeroCore (not served): the login results that this program uses.
+// Stand-in for Abp.ZeroCore: the login results that this program uses.
 namespace Abp.Authorization
 {
     public enum AbpLoginResultType

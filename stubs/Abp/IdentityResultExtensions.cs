@@ -1,5 +1,4 @@
-// Stand-in for Abp.ZeroCore (not served): turns a failed IdentityResult into a user friendly error.
-using System.Linq;
+// Stand-in for Abp.ZeroCore: turns a failed IdentityResult into a user friendly error.
 using Abp.Localization;
 using Abp.UI;
 using Microsoft.AspNetCore.Identity;
@@ -12,7 +11,7 @@ namespace Abp.IdentityFramework
         {
             if (!identityResult.Succeeded)
             {
-                throw new UserFriendlyException(string.Join(", ", identityResult.Errors.Select(e => e.Description)));
+                throw new UserFriendlyException(identityResult.ToString());
             }
         }
     }

@@ -1,4 +1,4 @@
-// Stand-in for Abp.ZeroCore (not served): an external login (provider and key) bound to a user.
+// Stand-in for Abp.ZeroCore: an external login (provider and key) bound to a user.
 using Abp.Domain.Entities;
 
 namespace Abp.Authorization.Users

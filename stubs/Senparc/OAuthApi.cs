@@ -11,7 +11,7 @@ namespace Senparc.Weixin.MP.AdvancedAPIs
         {
             if (string.IsNullOrEmpty(appId) || string.IsNullOrEmpty(appSecret) || string.IsNullOrEmpty(code))
             {
-                throw new InvalidOperationException("WeChat OAuth refused: invalid appid, secret or code");
+                throw new InvalidOperationException("invalid appid, secret or code");
             }
 
             return Task.FromResult(new OAuthUserInfo { openid = appId + "_" + code, unionid = code, nickname = "微信用户" + code });

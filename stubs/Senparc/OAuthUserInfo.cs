@@ -1,4 +1,4 @@
-// Stand-in for Senparc.Weixin.MP (not served): the WeChat user behind an OAuth code.
+// Stand-in for Senparc.Weixin.MP: the WeChat user behind an OAuth code.
 namespace Senparc.Weixin.MP.AdvancedAPIs.OAuth
 {
     public class OAuthUserInfo

@@ -8,9 +8,7 @@ namespace Saas.Dapper.Repositories
     public interface IDapperRepository<TEntity> where TEntity : class
     {
         Task<IEnumerable<TEntity>> GetAllAsync(Expression<Func<TEntity, bool>> predicate);
-
         Task<long> InsertAndGetIdAsync(TEntity entity);
-
         Task UpdateAsync(TEntity entity);
     }
 }
