@@ -91,7 +91,7 @@ namespace Mirero.Saas.Controllers
                     {
                         AccessToken = accessToken,
                         EncryptedAccessToken = GetEncryptedAccessToken(accessToken),
-                        ExpireInSeconds = (int) _configuration.Expiration.TotalSeconds,
+                        ExpireInSeconds = (int) expiration.TotalSeconds,
                         UserId = loginResult.User.Id
                     };
                 case AbpLoginResultType.UnknownExternalLogin:
@@ -99,7 +99,7 @@ namespace Mirero.Saas.Controllers
                 case AbpLoginResultType.UserIsNotActive:
                     throw new UserFriendlyException("账户受限登录,请联系管理员");
                 default:
-                    throw _abpLoginResultTypeHelper.CreateExceptionForFailedLoginAttempt(loginResult.Result, loginResult.User.UserChName, loginResult.Tenant.TenancyName);
+                    throw _abpLoginResultTypeHelper.CreateExceptionForFailedLoginAttempt(loginResult.Result, loginResult.User?.UserChName, loginResult.Tenant?.TenancyName);
             }
         }
         [HttpPost]
@@ -132,7 +132,7 @@ namespace Mirero.Saas.Controllers
                     {
                         AccessToken = accessToken,
                         EncryptedAccessToken = GetEncryptedAccessToken(accessToken),
-                        ExpireInSeconds = (int)_configuration.Expiration.TotalSeconds,
+                        ExpireInSeconds = (int)expiration.TotalSeconds,
                         UserId = loginResult.User.Id,
                         ProviderKey = model.ServiceKey
                     };
@@ -154,7 +154,7 @@ namespace Mirero.Saas.Controllers
                         {
                             WaitingForActivation = true,
                             UserId = newUser.Id,
-                            ProviderKey = model.ServiceAccessCode
+                            ProviderKey = providerKey
                         };
                     }
                     //登录创建用户
@@ -247,7 +247,7 @@ namespace Mirero.Saas.Controllers
                 TenancyName = model.TenancyName,
                 AccessToken = accessToken,
                 EncryptedAccessToken = GetEncryptedAccessToken(accessToken),
-                ExpireInSeconds = (int)_configuration.Expiration.TotalSeconds,
+                ExpireInSeconds = (int)expiration.TotalSeconds,
                 UserId = loginResult.User.Id
             };
         }
@@ -328,8 +328,8 @@ namespace Mirero.Saas.Controllers
         public async Task<ExternalAuthenticateResultModel> WxTicketLogin([FromBody] GetWxTicketLoginDto input)
         {
             var ticketData = (await _weixinTicketDataDapperRepository.GetAllAsync(u =>
-                u.Ticket == input.Ticket && u.State == "NoLogin")).FirstOrDefault();
-            var tenant = await _tenantCache.GetOrNullAsync(input.TenantId);
+                u.Ticket == input.Ticket && u.State == "NoLogin")).FirstOrDefault() ?? throw new UserFriendlyException("二维码无效");
+            var tenant = await _tenantCache.GetOrNullAsync(input.TenantId) ?? throw new UserFriendlyException("租户不存在:" + input.TenantId);
             User user;
             using (UnitOfWorkManager.Current.SetTenantId(tenant.Id))
             {
@@ -339,6 +339,8 @@ namespace Mirero.Saas.Controllers
 
             AbpLoginResult<Tenant, User> loginResult;
             loginResult = await _logInManager.LoginAsync(new UserLoginInfo("Weixin", wxOpenId, "Weixin"), tenant.TenancyName);
+            if (loginResult.Result != AbpLoginResultType.Success)
+                throw _abpLoginResultTypeHelper.CreateExceptionForFailedLoginAttempt(loginResult.Result, user.UserChName, tenant.TenancyName);
             var claims = CreateJwtClaims(loginResult.Identity);
             AddMgUserClaims(claims, loginResult.User, new MgAuthenticateModel()
             {
@@ -352,7 +354,7 @@ namespace Mirero.Saas.Controllers
             {
                 AccessToken = accessToken,
                 EncryptedAccessToken = GetEncryptedAccessToken(accessToken),
-                ExpireInSeconds = (int)default(TimeSpan).TotalSeconds,
+                ExpireInSeconds = (int)_configuration.Expiration.TotalSeconds,
                 UserId = loginResult.User.Id,
                 TenancyName = tenant.TenancyName
             };

@@ -15,13 +15,13 @@ namespace Mirero.Saas.Tests
     public class MgAccountControllerTests
     {
         private static readonly string Db = "Data Source=" + Path.GetTempFileName();
-        private static readonly object Admin = new { tenancyName = "Default", userNameOrEmailOrPhone = "admin", password = "123qwe" };
+        private static readonly object Admin = new { tenancyName = "默认租户", userNameOrEmailOrPhone = "admin", password = "123qwe" };
         private static readonly HttpClient Client = new WebApplicationFactory<Program>().WithWebHostBuilder(b => b.UseSetting("ConnectionStrings:Default", Db)).CreateClient();
 
         [Fact]
         public async Task Authenticate_ChecksThePassword()
         {
-            Assert.Equal("admin", Claim(await PostAsync("Authenticate", new { tenancyName = "默认租户", userNameOrEmailOrPhone = "admin", password = "123qwe" }), "UserName"));
+            Assert.Equal("admin", Claim(await PostAsync("Authenticate", Admin), "UserName"));
             Assert.Equal("登录失败,用户名或密码错误", (await PostAsync("Authenticate", new { tenancyName = "Default", userNameOrEmailOrPhone = "admin", password = "x" })).GetProperty("message").GetString());
         }
 
@@ -48,18 +48,19 @@ namespace Mirero.Saas.Tests
         public async Task WxTicketLogin_LogsInAndMarksTheTicket()
         {
             var db = new SqliteConnection(Db);
-            db.Execute("INSERT INTO WeixinTicketDatas VALUES (7, 'T1', 'v1', 'NoLogin'); INSERT INTO UserLogins VALUES (7, 1, 1, 'Weixin', '1_1_v1')");
-            Assert.Equal("admin", Claim(await PostAsync("WxTicketLogin", new { ticket = "T1", tenantId = 1, userId = 1 }), "UserName"));
-            Assert.Equal("LoggedIn", db.ExecuteScalar<string>("SELECT State FROM WeixinTicketDatas WHERE Id = 7"));
+            var ticket = new { ticket = "T1", tenantId = 1, userId = 1 };
+            db.Execute("INSERT INTO WeixinTicketDatas VALUES (7, 'T1', 'v1', 'NoLogin')");
+            Assert.Equal("登录失败,账户未绑定:管理员", (await PostAsync("WxTicketLogin", ticket)).GetProperty("message").GetString());
+            db.Execute("INSERT INTO UserLogins VALUES (7, 1, 1, 'Weixin', '1_1_v1')");
+            Assert.Equal("admin", Claim(await PostAsync("WxTicketLogin", ticket), "UserName"));
+            Assert.Equal("二维码无效", (await PostAsync("WxTicketLogin", ticket)).GetProperty("message").GetString());
         }
 
         private static async Task<JsonElement> PostAsync(string action, object model, JsonElement? caller = null)
         {
             var request = new HttpRequestMessage(HttpMethod.Post, "/api/MgAccount/" + action) { Content = JsonContent.Create(model) };
             if (caller.HasValue)
-            {
                 request.Headers.Add("Authorization", "Bearer " + caller.Value.GetProperty("accessToken").GetString());
-            }
 
             var response = await (await Client.SendAsync(request)).Content.ReadFromJsonAsync<JsonElement>();
             return response.GetProperty("success").GetBoolean() ? response.GetProperty("result") : response.GetProperty("error");
