@@ -200,7 +200,7 @@ namespace Mirero.Saas.Controllers
 
         private async Task<User> RegisterExUserAsync(ExternalAuthUserInfo externalUser)
         {
-            var user = await _userRegistrationManager.ExRegisterAsync(
+            return await _userRegistrationManager.ExRegisterAsync(
                 externalUser.Name,
                 externalUser.EmailAddress,
                 externalUser.EmailAddress,
@@ -208,8 +208,6 @@ namespace Mirero.Saas.Controllers
                 new Abp.Authorization.Users.UserLogin() { LoginProvider = externalUser.Provider, ProviderKey = externalUser.ProviderKey },
                 externalUser.TenancyName
                 );
-
-            return user;
         }
 
 
@@ -337,8 +335,7 @@ namespace Mirero.Saas.Controllers
             }
             string wxOpenId = user.TenantId + "_" + user.Id + "_" + ticketData.TicketValue;
 
-            AbpLoginResult<Tenant, User> loginResult;
-            loginResult = await _logInManager.LoginAsync(new UserLoginInfo("Weixin", wxOpenId, "Weixin"), tenant.TenancyName);
+            var loginResult = await _logInManager.LoginAsync(new UserLoginInfo("Weixin", wxOpenId, "Weixin"), tenant.TenancyName);
             if (loginResult.Result != AbpLoginResultType.Success)
                 throw _abpLoginResultTypeHelper.CreateExceptionForFailedLoginAttempt(loginResult.Result, user.UserChName, tenant.TenancyName);
             var claims = CreateJwtClaims(loginResult.Identity);
