@@ -106,11 +106,11 @@ namespace Mirero.Saas.Controllers
         public virtual async Task<ExternalAuthenticateResultModel> ExternalAuthenticateAsync([FromBody] MgExAuthenticateModel model)
         {
 
-            var wechaUser = await _wXAuthService.Authorize(model.ServiceAccessCode, model.ServiceKey);
+            var wechatUser = await _wXAuthService.Authorize(model.ServiceAccessCode, model.ServiceKey);
 
-            var providerKey = wechaUser.openid;
-            if (!string.IsNullOrEmpty(wechaUser.unionid))
-                providerKey = wechaUser.unionid;
+            var providerKey = wechatUser.openid;
+            if (!string.IsNullOrEmpty(wechatUser.unionid))
+                providerKey = wechatUser.unionid;
 
             //判断租户名是否含有中文
             if (StrUtility.HasChinese(model.TenancyName))
@@ -141,7 +141,7 @@ namespace Mirero.Saas.Controllers
                     var newUser = await RegisterExUserAsync(new ExternalAuthUserInfo()
                     {
                         EmailAddress = providerKey + "@mail.example",
-                        Name = wechaUser.nickname,
+                        Name = wechatUser.nickname,
                         Provider = model.ServiceKey,
                         ProviderKey = providerKey,
                         TenancyName = model.TenancyName
